@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -20,6 +21,7 @@ namespace MCModHandler_Installer
     internal static class Program
     {
         public static List<string> ContentDownloadLinks = new List<string>();
+        private static readonly string DownloadServer = ConfigurationManager.AppSettings["DownloadServer"];
 
 
         [DllImport("shell32.dll", CharSet = CharSet.Auto)]
@@ -38,7 +40,7 @@ namespace MCModHandler_Installer
             {
                 using (WebClient client = new WebClient())
                 {
-                    string RetrievedString = client.DownloadString("https://downloads.example/MinecraftQuickLauncher/mc_mod_handler/Locked.txt");
+                    string RetrievedString = client.DownloadString(DownloadServer + "/Locked.txt");
                     byte[] IsLockedState = System.Text.Encoding.UTF8.GetBytes("True");
                     byte[] LockStatus = System.Text.Encoding.UTF8.GetBytes(RetrievedString.Trim());
                     if (LockStatus.SequenceEqual(IsLockedState))
@@ -62,6 +64,9 @@ namespace MCModHandler_Installer
             }
 
 
+
+            // A message box shown from a pool thread must not install a UI context there, or the awaits after it post to a context that nothing pumps
+            WindowsFormsSynchronizationContext.AutoInstall = false;
 
             ProgressWindow progressWindow = new ProgressWindow();
             progressWindow.StartPosition = FormStartPosition.CenterScreen;
@@ -101,7 +106,7 @@ namespace MCModHandler_Installer
                             await UpdateProgressAsync(progressWindow, e_.ProgressPercentage, "Getting latest version info");
                         };
 
-                        var LatestVersionInfoJsonRetrieved = await client.DownloadStringTaskAsync("https://downloads.example/MinecraftQuickLauncher/mc_mod_handler/Latest.json");
+                        var LatestVersionInfoJsonRetrieved = await client.DownloadStringTaskAsync(DownloadServer + "/Latest.json");
                         LatestVersionInfo = JsonConvert.DeserializeObject(LatestVersionInfoJsonRetrieved);
                     }
                 } catch
@@ -175,7 +180,7 @@ namespace MCModHandler_Installer
 
                                 await UpdateProgressAsync(progressWindow, e_.ProgressPercentage, $"Getting dependancy files\n({((int)(e_.BytesReceived / 1024))} kb / {((int)(e_.TotalBytesToReceive / 1024))} kb)" + " (" + downloadspeed + " kb/s)");
                             };
-                            await client.DownloadFileTaskAsync("https://downloads.example/MinecraftQuickLauncher/mc_mod_handler/FileSplitTools.exe", FileSplitToolsPath);
+                            await client.DownloadFileTaskAsync(DownloadServer + "/FileSplitTools.exe", FileSplitToolsPath);
                         }
                     } catch
                     {
@@ -280,7 +285,7 @@ namespace MCModHandler_Installer
 
                                     await UpdateProgressAsync(progressWindow, e_.ProgressPercentage, $"Downloading Files: ({currentfileindex} / {totalfilecount})\nCurrent: ({((int)(e_.BytesReceived / 1024))} kb / {((int)(e_.TotalBytesToReceive / 1024))} kb)" + " (" + downloadspeed + " kb/s)");
                                 };
-                                await client.DownloadFileTaskAsync($"https://downloads.example/MinecraftQuickLauncher/mc_mod_handler/Decompiled/{downloadcontentname}", RecompileStoragePath + $"/{downloadcontentname}");
+                                await client.DownloadFileTaskAsync($"{DownloadServer}/Decompiled/{downloadcontentname}", RecompileStoragePath + $"/{downloadcontentname}");
                             }
                         }
 
@@ -494,7 +499,7 @@ namespace MCModHandler_Installer
 
                                     await UpdateProgressAsync(progressWindow, e_.ProgressPercentage, $"Downloading Files: ({currentfileindex} / {totalfilecount})\nCurrent: ({((int)(e_.BytesReceived / 1024))} kb / {((int)(e_.TotalBytesToReceive / 1024))} kb)" + " (" + downloadspeed + " kb/s)");
                                 };
-                                await client.DownloadFileTaskAsync($"https://downloads.example/MinecraftQuickLauncher/mc_mod_handler/Decompiled/{downloadcontentname}", TempPath + $"/{downloadcontentname}");
+                                await client.DownloadFileTaskAsync($"{DownloadServer}/Decompiled/{downloadcontentname}", TempPath + $"/{downloadcontentname}");
                             }
                         }
 
@@ -541,7 +546,7 @@ namespace MCModHandler_Installer
                         string ProgID = "MCModHandler.ModProfileFile";
                         string Description = "MC Mod Profile";
                         string IconPath = MCModHandlerPath + "/modpicon.ico";  // Specify the path to the icon file
-                        string ApplicationPath = "";
+                        string ApplicationPath = MCModHandlerPath + "/MCModHandler.exe";
 
 
                         // Register file type
@@ -653,7 +658,11 @@ namespace MCModHandler_Installer
 
         private static void CreateShortcut(string shortcutPath, string targetPath, string workingDirectory)
         {
-            Type shell = Type.GetTypeFromProgID("WScript.Shell");
+            Type shell = null;
+            try
+            {
+                shell = Type.GetTypeFromProgID("WScript.Shell");
+            } catch (NotImplementedException) {/* No COM to make WScript.Shell with: no shortcut, as when it isn't registered */}
             if (shell != null)
             {
                 object WScriptShell = Activator.CreateInstance(shell);
