@@ -62,7 +62,9 @@ namespace MCModHandler_Installer
             Controls.Add(ProgressBar);
             FormBorderStyle = FormBorderStyle.FixedSingle;
             MaximizeBox = false;
+            MaximumSize = new Size(450, 136);
             MinimizeBox = false;
+            MinimumSize = new Size(450, 136);
             Name = "ProgressWindow";
             Text = "Installer";
             ResumeLayout(false);
