@@ -20,5 +20,6 @@ head -c 2500000 /dev/urandom > stubs/out/sample/Libraries/Big.bin
 python3 stubs/make_server.py stubs/out/sample stubs/out/FileSplitTools.exe stubs/out/www
 
 if [ "${1:-}" = test ]; then
-    mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe tests/bin/Release/net48/MCModHandler_Installer.Tests.dll -parallel none
+    packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: //')
+    mono "$packages"xunit.runner.console/2.9.3/tools/net472/xunit.console.exe tests/bin/Release/net48/MCModHandler_Installer.Tests.dll -parallel none
 fi
