@@ -97,7 +97,8 @@ namespace MCModHandler_Installer.Tests
                 run.Click("^OK$");
                 Assert.Equal(0, run.Exit());
                 Assert.Contains(lastRequest, run.Requests.Trim().Split('\n').Last());
-                Assert.False(run.ProgramStarted());
+                // The installer has ended without starting anything, so there is nothing to wait for.
+                Assert.False(File.Exists(Path.Combine(run.WorkingFolder, "Started.txt")));
             }
         }
 
