@@ -73,7 +73,7 @@ namespace MCModHandler_Installer
 
             foreach (var screen in Screen.AllScreens)
             {
-                if (screen != Screen.FromControl(this))
+                if (!screen.Equals(Screen.FromControl(this)))
                 {
                     var blackScreen = new ScreenOfDeath(false);
 

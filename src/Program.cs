@@ -154,7 +154,7 @@ namespace MCModHandler_Installer
                 // Log file (Cached decomp)
                 ContentDownloadLinks.Add($"Log.json");
 
-                MessageBox.Show("normal: " + NormalDecompCount + "    big: " + TooBigDecompCount + "   bytechunkcount: " + TooBigNumberBytechunkCounts.Count);
+                Console.WriteLine("normal: " + NormalDecompCount + "    big: " + TooBigDecompCount + "   bytechunkcount: " + TooBigNumberBytechunkCounts.Count);
 
 
                 // Download FileSplitTools if needed
@@ -329,7 +329,7 @@ namespace MCModHandler_Installer
                         foreach (string filename in files)
                         {
                             // Delete all files except for the installer
-                            if (filename != Application.ExecutablePath)
+                            if (Path.GetFullPath(filename) != Path.GetFullPath(Application.ExecutablePath))
                             {
                                 System.IO.File.Delete(filename);
                             }
@@ -414,7 +414,7 @@ namespace MCModHandler_Installer
                                 key.SetValue("DisplayIcon", Application.ExecutablePath);
                                 key.SetValue("Publisher", "VallaRel");
                                 key.SetValue("UninstallString", $"\"{MCModHandlerPath}/Uninstaller.exe\"");
-                                key.SetValue("InstallLocation", $"{MCModHandlerPath}/MCModHandler.exe");
+                                key.SetValue("InstallLocation", MCModHandlerPath);
                                 key.SetValue("DisplayVersion", "1.0");
                                 key.SetValue("EstimatedSize", 800 * 1024);  // 800MB
                             }
@@ -810,8 +810,11 @@ namespace MCModHandler_Installer
                 IsFileType = true;
                 try
                 {
-                    using (File.Open(ScanningFiles, FileMode.Open, FileAccess.Read, FileShare.None))
+                    if (File.Exists(ScanningFiles))
                     {
+                        using (File.Open(ScanningFiles, FileMode.Open, FileAccess.Read, FileShare.None))
+                        {
+                        }
                     }
                 }
                 catch (IOException ex)

@@ -27,7 +27,12 @@ namespace MCModHandler_Installer.Tests
         private readonly Process server;
         private readonly Process program;
 
-        public Installer(string served, params string[] args)
+        public Installer(string served, params string[] args) : this(served, Path.Combine(Root, "run"), args)
+        {
+        }
+
+        /// <summary>Runs the installer that lies in <paramref name="folder"/>.</summary>
+        public Installer(string served, string folder, string[] args)
         {
             Directory.CreateDirectory(WorkingFolder);
             server = Start("python3", $"-m http.server 8765 --bind 127.0.0.1 --directory \"{served}\"");
@@ -38,7 +43,7 @@ namespace MCModHandler_Installer.Tests
                 try { new TcpClient("127.0.0.1", 8765).Close(); break; }
                 catch (SocketException) when (tries < 50) { Thread.Sleep(100); }
             }
-            program = Start("mono", $"\"{Root}/run/MCModHandler_Installer.exe\" " + string.Join(" ", args));
+            program = Start("mono", $"\"{folder}/MCModHandler_Installer.exe\" " + string.Join(" ", args));
         }
 
         /// <summary>Every request line that the server logged so far.</summary>

@@ -47,7 +47,6 @@ namespace MCModHandler_Installer.Tests
             using (var run = new Installer(Installer.Served))
             {
                 run.Click(@"^Yes \(Install\)$");
-                run.Click("^OK$");
                 run.Click("^Yes$", 60);
                 Assert.Equal(0, run.Exit());
                 Assert.True(run.ProgramStarted());
@@ -77,10 +76,10 @@ namespace MCModHandler_Installer.Tests
         }
 
         [Theory]
-        [InlineData("Latest.json", true, false, "Latest.json")]
-        [InlineData("FileSplitTools.exe", true, true, "FileSplitTools.exe")]
-        [InlineData("Decompiled/AutoDecomp-TooBig/1/chunk-2.bytechunk", false, true, "Log.json")]
-        public void BrokenServerEndsInItsOwnErrorBox(string piece, bool removed, bool countsBoxFirst, string lastRequest)
+        [InlineData("Latest.json", true, "Latest.json")]
+        [InlineData("FileSplitTools.exe", true, "FileSplitTools.exe")]
+        [InlineData("Decompiled/AutoDecomp-TooBig/1/chunk-2.bytechunk", false, "Log.json")]
+        public void BrokenServerEndsInItsOwnErrorBox(string piece, bool removed, string lastRequest)
         {
             // A removed piece is not served; a kept one is cut short, so FileSplitTools cannot recompile it.
             string served = Installer.ServedWith(folder =>
@@ -91,7 +90,6 @@ namespace MCModHandler_Installer.Tests
             using (var run = new Installer(served))
             {
                 run.Click(@"^Yes \(Install\)$");
-                if (countsBoxFirst) run.Click("^OK$");
                 run.Window("^Error$");
                 Assert.Empty(Installer.Windows("^Yes$"));
                 run.Click("^OK$");
@@ -108,12 +106,18 @@ namespace MCModHandler_Installer.Tests
             Directory.CreateDirectory(Installer.InstallFolder + "/OldFolder");
             File.WriteAllText(Installer.InstallFolder + "/Old.txt", "old");
             File.WriteAllText(Installer.InstallFolder + "/OldFolder/Old.txt", "old");
-            using (var run = new Installer(Installer.Served, "update"))
+            // The installed program starts the installer that lies in the install folder, which keeps itself.
+            foreach (string file in Directory.GetFiles(Installer.Root + "/run"))
             {
-                run.Click("^OK$");
+                File.Copy(file, Installer.InstallFolder + "/" + Path.GetFileName(file));
+            }
+            using (var run = new Installer(Installer.Served, Installer.InstallFolder, new[] { "update" }))
+            {
                 Assert.Equal(0, run.Exit());
                 Assert.True(run.ProgramStarted());
             }
+            Assert.True(File.Exists(Installer.InstallFolder + "/MCModHandler_Installer.exe"));
+            File.Delete(Installer.InstallFolder + "/MCModHandler_Installer.exe");
             AssertSameFolder(Installer.Sample, Installer.InstallFolder);
         }
 
@@ -122,7 +126,6 @@ namespace MCModHandler_Installer.Tests
         {
             using (var run = new Installer(Installer.Served, "update"))
             {
-                run.Click("^OK$");
                 run.Window("^Error$");
                 run.Click("^OK$");
                 Assert.Equal(0, run.Exit());
