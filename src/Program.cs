@@ -65,9 +65,6 @@ namespace MCModHandler_Installer
 
 
 
-            // A message box shown from a pool thread must not install a UI context there, or the awaits after it post to a context that nothing pumps
-            WindowsFormsSynchronizationContext.AutoInstall = false;
-
             ProgressWindow progressWindow = new ProgressWindow();
             progressWindow.StartPosition = FormStartPosition.CenterScreen;
 
