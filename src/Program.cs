@@ -31,7 +31,7 @@ namespace MCModHandler_Installer
         public static class ShellNotifyConstants
         {
             public const int SHCNE_ASSOCCHANGED = 0x08000000;
-            public const int SHCNF_FLUSH = 0x0000;
+            public const int SHCNF_IDLIST = 0x0000;
         }
         static async Task Main(string[] StartupArgs)
         {
@@ -597,7 +597,7 @@ namespace MCModHandler_Installer
                         CreateShortcut(Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + @"/MCModHandler.lnk", MCModHandlerPath + "/MCModHandler.exe", MCModHandlerPath);
 
 
-                        SHChangeNotify(ShellNotifyConstants.SHCNE_ASSOCCHANGED, ShellNotifyConstants.SHCNF_FLUSH, IntPtr.Zero, IntPtr.Zero);
+                        SHChangeNotify(ShellNotifyConstants.SHCNE_ASSOCCHANGED, ShellNotifyConstants.SHCNF_IDLIST, IntPtr.Zero, IntPtr.Zero);
 
 
 
