@@ -17,7 +17,7 @@ namespace MCModHandler_Installer
 
         private void InstallWizard_Load(object sender, EventArgs e)
         {
-            this.Icon = MCModHandler_Installer.Properties.Resources.InstallWizardIcon;
+            this.Icon = Properties.Resources.InstallWizardIcon;
         }
 
         private void CancelButton_Click(object sender, EventArgs e)

@@ -8,7 +8,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Mime;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
@@ -175,7 +174,7 @@ namespace MCModHandler_Installer
                                 }
 
 
-                                await UpdateProgressAsync(progressWindow, e_.ProgressPercentage, $"Getting dependancy files\n({((int)(e_.BytesReceived / 1024))} kb / {((int)(e_.TotalBytesToReceive / 1024))} kb)" + " (" + downloadspeed + " kb/s)");
+                                await UpdateProgressAsync(progressWindow, e_.ProgressPercentage, $"Getting dependancy files\n({e_.BytesReceived / 1024} kb / {e_.TotalBytesToReceive / 1024} kb)" + " (" + downloadspeed + " kb/s)");
                             };
                             await client.DownloadFileTaskAsync(DownloadServer + "/FileSplitTools.exe", FileSplitToolsPath);
                         }
@@ -280,7 +279,7 @@ namespace MCModHandler_Installer
                                         downloadspeedelapsedtime = DateTime.Now;
                                     }
 
-                                    await UpdateProgressAsync(progressWindow, e_.ProgressPercentage, $"Downloading Files: ({currentfileindex} / {totalfilecount})\nCurrent: ({((int)(e_.BytesReceived / 1024))} kb / {((int)(e_.TotalBytesToReceive / 1024))} kb)" + " (" + downloadspeed + " kb/s)");
+                                    await UpdateProgressAsync(progressWindow, e_.ProgressPercentage, $"Downloading Files: ({currentfileindex} / {totalfilecount})\nCurrent: ({e_.BytesReceived / 1024} kb / {e_.TotalBytesToReceive / 1024} kb)" + " (" + downloadspeed + " kb/s)");
                                 };
                                 await client.DownloadFileTaskAsync($"{DownloadServer}/Decompiled/{downloadcontentname}", RecompileStoragePath + $"/{downloadcontentname}");
                             }
@@ -328,7 +327,7 @@ namespace MCModHandler_Installer
                             // Delete all files except for the installer
                             if (Path.GetFullPath(filename) != Path.GetFullPath(Application.ExecutablePath))
                             {
-                                System.IO.File.Delete(filename);
+                                File.Delete(filename);
                             }
                         }
                         string[] directorynames = Directory.GetDirectories(MCModHandlerPath);
@@ -494,7 +493,7 @@ namespace MCModHandler_Installer
                                         downloadspeedelapsedtime = DateTime.Now;
                                     }
 
-                                    await UpdateProgressAsync(progressWindow, e_.ProgressPercentage, $"Downloading Files: ({currentfileindex} / {totalfilecount})\nCurrent: ({((int)(e_.BytesReceived / 1024))} kb / {((int)(e_.TotalBytesToReceive / 1024))} kb)" + " (" + downloadspeed + " kb/s)");
+                                    await UpdateProgressAsync(progressWindow, e_.ProgressPercentage, $"Downloading Files: ({currentfileindex} / {totalfilecount})\nCurrent: ({e_.BytesReceived / 1024} kb / {e_.TotalBytesToReceive / 1024} kb)" + " (" + downloadspeed + " kb/s)");
                                 };
                                 await client.DownloadFileTaskAsync($"{DownloadServer}/Decompiled/{downloadcontentname}", TempPath + $"/{downloadcontentname}");
                             }
